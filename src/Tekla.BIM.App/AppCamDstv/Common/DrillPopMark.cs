@@ -1,5 +1,5 @@
 using TALLENEX.StruCam;
-using TALLENEX.DSTV.DstvUtility;
+using static TALLENEX.DSTV.DstvUtility;
 
 namespace TALLENEX.CamDstv
 {

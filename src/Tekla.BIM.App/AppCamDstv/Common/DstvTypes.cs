@@ -1,6 +1,6 @@
 using TALLENEX.DSTV;
-using TALLENEX.DSTV.ErrorHandler;
-using TALLENEX.DSTV.DstvUtility;
+using static TALLENEX.DSTV.ErrorHandler;
+using static TALLENEX.DSTV.DstvUtility;
 using TALLENEX.StruCam;
 namespace TALLENEX.CamDstv
 {

@@ -1,9 +1,9 @@
 namespace TALLENEX.CamDstv
 {
-    using AC.DSTV;
-    using AC.Interfaces;
-    using AC.StruCam;
-    using AC.StruCam.Utility;
+    using TALLENEX.DSTV;
+    using TALLENEX.Interfaces;
+    using TALLENEX.StruCam;
+    using TALLENEX.StruCam.Utility;
     using System;
     using System.Collections.Generic;
     using System.Drawing;
@@ -11,8 +11,8 @@ namespace TALLENEX.CamDstv
     using System.Reflection;
     using System.Runtime.InteropServices;
     using System.Globalization;
-    using AC.StruCam.Security;
-    using AC.StruCam.IO;
+    using TALLENEX.StruCam.Security;
+    using TALLENEX.StruCam.IO;
     using global::CamDstv;
 
     [Plugin("CAMDSTV")]
@@ -229,7 +229,7 @@ namespace TALLENEX.CamDstv
             dstvParameters.DoThreadedHoles = true;
             dstvParameters.DrillPopMarkSize = Double.MaxValue;
             dstvParameters.DSTVCatalogFile = false;
-            dstvParameters.LengthOption = DstvHeader.LengthOption.PieceLength;
+            dstvParameters.LengthOption = LengthSettings.LengthOutput.PieceLength;
             dstvParameters.RoundSlotOptions = ParDstv.SlotOptionsRound.Slot;
             dstvParameters.SquareSlotOptions = ParDstv.SlotOptionsSquare.Slot;
             dstvParameters.CamStamp = true;
@@ -2609,10 +2609,9 @@ namespace TALLENEX.CamDstv
                 mFullDstvParFile = ModelName + DEFAULTPARFILENAME;
             }
 
-            LoadParData(mFullDstvParFile);
-
             mModelPar = new ModelPar(ModelName);
             mModelPar.Read();
+            mDstvParameters = null;
             LoadParData(mModelPar.DataSet);
             ContractName = mModelPar.Contract;
             MarkRecordList = new List<MarkRecord>();
@@ -2744,7 +2743,7 @@ namespace TALLENEX.CamDstv
                 {
                     String strFileName = Path.GetFileName(strDstvFilePath);
                     string strGlobalFullname = StruCadHelper.GetGlobalStrucadFolder() + Path.DirectorySeparatorChar + "Par_" + dataSet + Path.DirectorySeparatorChar + strFileName;
-                    string strLocalFullname = ModelName + Path.DirectorySeparatorChar + PARDIRECTORY + Path.DirectorySeparatorChar + strFileName;
+                    string strLocalFullname = strDstvFilePath;
                     string strLocalPath = Path.GetDirectoryName(strLocalFullname);
                     if (!Directory.Exists(strLocalPath))
                     {
