@@ -116,6 +116,27 @@ namespace CamDstv.Tests
         }
 
         [Fact]
+        public void ProcessPieceWritesMarksBendsSlotLinesAndGroups()
+        {
+            string cam = "MARK P2\nSECTION PLT 400x200x12 200 12 12 12 0\nLENGTH 400\nGRADE S275\nQUANTITY 1\n"
+                + "HOLE Fron 50 50 22\nHOLE Fron 350 50 22\nHOLEGROUP ConnectCombing 1 2\n"
+                + "FITTING Extract Fron 300 100 10 0 name=S1\nSCRIBE Fron LEFTEDGE\nPOINT 280 80\nPOINT 320 80\n"
+                + "FITTING General Fron 100 100 10 0 name=$hidden\nSCRIBE Top Center\nPOINT 10 10\nFITTINGGROUP WeldMarking w1 p1 s1 1\n"
+                + "BEND 0 180 400 180 90 12\nSLINE Fron\nSLPOINT Fron 10 20 LEFTEDGE Full 0\nSLPOINT Fron 60 20 LEFTEDGE Low 5\n";
+
+            string[] lines = Host.Nc1(cam, Host.Par("SCRIBE ON\nUSEFLATS OFF\nSTMPTEXT %MARK\n"));
+
+            string Joined(string block) => string.Join("|", Host.Block(lines, block).Select(line => string.Join(" ", Host.Fields(line))));
+            Assert.Equal("EtP|v 280.00 80.00|v 320.00 80.00|Gen|o 10.00 10.00", Joined("KO"));
+            Assert.Equal("v 50.00o 30.00 0.000 8.00r P2|v 300.00f 100.00 0.000 10.00r S1", Joined("SI"));
+            Assert.Equal("0.00 180.00 400.00 180.00 90.000 12.00", Joined("KA"));
+            Assert.Equal("v 10.00e 20.00 0.00 f|v 60.00e 20.00 5.00 l", Joined("SL"));
+            Assert.Equal(
+                new[] { "** ConnCombForCommentHoleBlock", "** v 50.00e 50.00 22.00 0.00", "** v 350.00e 50.00 22.00 0.00", "** Wel w1 p1 s1", "** KO EtP 2", "** v 300.00f 100.00 0.000 10.00r S1" },
+                lines.Where(line => line.StartsWith("** ")).Skip(1).Select(line => string.Join(" ", Host.Fields(line))));
+        }
+
+        [Fact]
         public void The1990StandardWritesANotchAloneAndThe1998StandardAfterItsCorner()
         {
             string file1990 = Path.Combine(Host.NewFolder(), "B1.nc1");
