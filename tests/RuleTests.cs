@@ -116,6 +116,20 @@ namespace CamDstv.Tests
             Assert.Equal(holes, string.Join("|", Lines(nc1, "BO")));
         }
 
+        [Theory]
+        [InlineData("SECTION UB 254x146x31 251.4 146.1 8.6 6.0 7.6", "ROTATEPART I H", "h 2900.00w 50.00 22.00 0.00")]
+        [InlineData("SECTION UB 254x146x31 251.4 146.1 8.6 6.0 7.6", "ROTATEPART I V", "v 2900.00w 201.40 22.00 0.00")]
+        [InlineData("SECTION UB 254x146x31 251.4 146.1 8.6 6.0 7.6", "FIXEDSTAMP I o\nCAMSTAMP ON", "h 2900.00w 50.00 22.00 0.00")]
+        [InlineData("SECTION PFC 152x89x24 152.4 88.9 12.7 7.1 13.7", "", "h 100.00e 102.40 22.00 0.00")]
+        public void APieceIsTurnedAsItsShapeAndTheParFileSay(string section, string setting, string hole)
+        {
+            string cam = "MARK B1\n" + section + "\nLENGTH 3000\nGRADE S355\nQUANTITY 1\nHOLE Fron 100 50 22\n";
+
+            string[] nc1 = Host.Nc1(cam, Host.Par(setting + "\n"));
+
+            Assert.Equal(hole, Lines(nc1, "BO").Single());
+        }
+
         [Fact]
         public void ATeesFacesAreTurnedToTheDstvFaces()
         {
