@@ -35,6 +35,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using static TALLENEX.StruCam.Utility.Utility;
 
 namespace TALLENEX.StruCam.IO
 {
@@ -232,7 +233,7 @@ namespace TALLENEX.StruCam.IO
             private bool ReadHole(string[] fields)
             {
                 double[] values = new double[3];
-                if (fields.Length < 4 || !Name(fields[0], out Face face) || !Numbers(fields.Skip(1).Take(3), values))
+                if (fields.Length < 4 || !EnumTryParse(fields[0], out Face face) || !Numbers(fields.Skip(1).Take(3), values))
                 {
                     return false;
                 }
@@ -257,7 +258,7 @@ namespace TALLENEX.StruCam.IO
                 switch (key)
                 {
                     case "tool":
-                        return Name(value, out ToolType tool) && Set(() => hole.ToolType = tool);
+                        return EnumTryParse(value, out ToolType tool) && Set(() => hole.ToolType = tool);
                     case "slot":
                         return Number(value, out number) && Set(() => hole.SlotLength = number);
                     case "height":
@@ -273,7 +274,7 @@ namespace TALLENEX.StruCam.IO
                     case "code":
                         return value.Length == 1 && Set(() => hole.HoleCode = value[0]);
                     case "ref":
-                        return Name(value, out DimensionReference reference) && Set(() => hole.DimReference = reference);
+                        return EnumTryParse(value, out DimensionReference reference) && Set(() => hole.DimReference = reference);
                     case "virtual":
                         return Flag(value, out bool isVirtual) && Set(() => hole.IsVirtual = isVirtual);
                     default:
@@ -284,7 +285,7 @@ namespace TALLENEX.StruCam.IO
             private bool ReadHoleGroup(string[] fields)
             {
                 List<int> numbers = new List<int>();
-                if (fields.Length < 2 || !Name(fields[0], out HoleGroup.GroupType type) || !Counts(fields.Skip(1), numbers))
+                if (fields.Length < 2 || !EnumTryParse(fields[0], out HoleGroup.GroupType type) || !Counts(fields.Skip(1), numbers))
                 {
                     return false;
                 }
@@ -295,7 +296,7 @@ namespace TALLENEX.StruCam.IO
 
             private bool ReadProfile(string[] fields)
             {
-                if (fields.Length != 2 || !Name(fields[0], out Profile.ProfileType type) || !Name(fields[1], out Face face))
+                if (fields.Length != 2 || !EnumTryParse(fields[0], out Profile.ProfileType type) || !EnumTryParse(fields[1], out Face face))
                 {
                     return false;
                 }
@@ -349,7 +350,7 @@ namespace TALLENEX.StruCam.IO
                     case "b2":
                         return Bevel(value, out Pair second) && Set(() => point.SecondBevel = second);
                     case "ref":
-                        return Name(value, out DimensionReference reference) && Set(() => point.DstvDimensionalReference = reference);
+                        return EnumTryParse(value, out DimensionReference reference) && Set(() => point.DstvDimensionalReference = reference);
                     default:
                         return false;
                 }
@@ -376,7 +377,7 @@ namespace TALLENEX.StruCam.IO
             private bool ReadFitting(string[] fields)
             {
                 double[] values = new double[4];
-                if (fields.Length < 6 || !Name(fields[0], out Fitting.ProfileMarkType type) || !Name(fields[1], out Face face) || !Numbers(fields.Skip(2).Take(4), values))
+                if (fields.Length < 6 || !EnumTryParse(fields[0], out Fitting.ProfileMarkType type) || !EnumTryParse(fields[1], out Face face) || !Numbers(fields.Skip(2).Take(4), values))
                 {
                     return false;
                 }
@@ -389,7 +390,7 @@ namespace TALLENEX.StruCam.IO
                         return false;
                     }
 
-                    if (key == "ref" && Name(value, out DimensionReference reference))
+                    if (key == "ref" && EnumTryParse(value, out DimensionReference reference))
                     {
                         fitting.DstvDimensionalReference = reference;
                     }
@@ -409,7 +410,7 @@ namespace TALLENEX.StruCam.IO
 
             private bool ReadScribe(string[] fields)
             {
-                if (mPiece.Fittings.Count == 0 || fields.Length != 2 || !Name(fields[0], out Face face) || !Name(fields[1], out DimensionReference reference))
+                if (mPiece.Fittings.Count == 0 || fields.Length != 2 || !EnumTryParse(fields[0], out Face face) || !EnumTryParse(fields[1], out DimensionReference reference))
                 {
                     return false;
                 }
@@ -422,7 +423,7 @@ namespace TALLENEX.StruCam.IO
 
             private bool ReadFittingGroup(string[] fields)
             {
-                if (fields.Length < 1 || !Name(fields[0], out FittingGroup.GroupType type))
+                if (fields.Length < 1 || !EnumTryParse(fields[0], out FittingGroup.GroupType type))
                 {
                     return false;
                 }
@@ -443,7 +444,7 @@ namespace TALLENEX.StruCam.IO
 
             private bool ReadSLine(string[] fields)
             {
-                if (fields.Length != 1 || !Name(fields[0], out Face face))
+                if (fields.Length != 1 || !EnumTryParse(fields[0], out Face face))
                 {
                     return false;
                 }
@@ -456,8 +457,8 @@ namespace TALLENEX.StruCam.IO
             private bool ReadSLPoint(string[] fields)
             {
                 double[] values = new double[3];
-                if (mSLine is null || fields.Length != 6 || !Name(fields[0], out Face face) || !Numbers(new[] { fields[1], fields[2], fields[5] }, values)
-                    || !Name(fields[3], out DimensionReference reference))
+                if (mSLine is null || fields.Length != 6 || !EnumTryParse(fields[0], out Face face) || !Numbers(new[] { fields[1], fields[2], fields[5] }, values)
+                    || !EnumTryParse(fields[3], out DimensionReference reference))
                 {
                     return false;
                 }
@@ -520,12 +521,6 @@ namespace TALLENEX.StruCam.IO
             {
                 value = text == "1";
                 return text == "0" || text == "1";
-            }
-
-            /// <summary>An enum value by its name (any case) or defined number; lists of names ("a,b") are refused.</summary>
-            private static bool Name<T>(string text, out T value) where T : struct, Enum
-            {
-                return Enum.TryParse(text, true, out value) && !text.Contains(",") && Enum.IsDefined(typeof(T), value);
             }
 
             /// <summary>key=value, the key in lower case.</summary>
