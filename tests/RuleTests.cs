@@ -43,11 +43,13 @@ namespace CamDstv.Tests
         }
 
         [Theory]
-        [InlineData("Round", 3)]
-        [InlineData("Square", 5)]
-        public void AHolePastTheLargestDrillBecomesAnInnerContour(string tool, int contourPoints)
+        [InlineData("Round", "SQUARE ON", 3)]
+        [InlineData("Square", "SQUARE ON", 5)]
+        [InlineData("Square", "SQUARE OFF", 3)]
+        [InlineData("CounterSinking", "CSINK OFF", 3)]
+        public void AHolePastTheLargestDrillBecomesAnInnerContour(string tool, string setting, int contourPoints)
         {
-            string[] nc1 = Host.Nc1(Host.Beam + "HOLE Fron 500 100 80 tool=" + tool + "\n", Host.Par("MAXDRILLSIZE 60\nSQUARE ON\n"));
+            string[] nc1 = Host.Nc1(Host.Beam + "HOLE Fron 500 100 80 tool=" + tool + "\n", Host.Par("MAXDRILLSIZE 60\n" + setting + "\n"));
 
             Assert.Empty(Lines(nc1, "BO"));
             Assert.Equal(contourPoints, Lines(nc1, "IK").Length);

@@ -1798,7 +1798,7 @@ namespace TALLENEX.CamDstv
         private bool ConvertRoundHoleToIKBlock(Hole currentHole, DstvUtility.Shape shape, DstvContour internalContour)
         {
             bool bReturn = false;
-            if (currentHole.ToolType == ToolType.Round && currentHole.Diameter > TOLD2)
+            if (currentHole.Diameter > TOLD2)
             {
                 Face face = currentHole.WorldFace;
                 GetProfileDimensionalReference(shape, face, out DimensionReference reference);
