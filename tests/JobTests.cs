@@ -71,13 +71,24 @@ namespace CamDstv.Tests
         public void AModelWithoutAParFileGetsTheGlobalOneOfItsDataSet()
         {
             string global = Host.Model("Par_UK/dstv.par", "FILENAME xyz\n");
-            string model = Host.Model("model.par", "DATASET UK\n", "flats.dat", "100 10\n", "cam/B1.cam", Host.Beam);
+            string model = Host.Model("model.par", "DATASET UK\n", "flats.dat", "100 10\n", "catalog/dstv.cat", "", "data/countersunkholes.dat", "", "cam/B1.cam", Host.Beam);
             Environment.SetEnvironmentVariable("STRUCAD_GLOBAL", global);
 
             Host.Run(new CamDstvPostProcessor().RunCmd, new CommandOptions { ModelName = model, OutputDirectory = Path.Combine(model, "out") });
+            Host.Run(new CamDstvPostProcessor().RunOptions, new ObjectOptions
+            {
+                InstallationDirectory = model,
+                Token = Guid.NewGuid().ToString(),
+                ModelName = model,
+                OutputDirectory = Path.Combine(model, "options"),
+                CamFileLocation = Path.Combine(model, "cam"),
+                MarkRecordList = new List<MarkRecord> { new MarkRecord { MarkName = "B1" } },
+            });
 
             Assert.Equal("FILENAME xyz\n", File.ReadAllText(Path.Combine(model, "PAR", "dstv.par")));
+            Assert.Equal("FILENAME xyz\n", File.ReadAllText(Path.Combine(model, "Par", "dstv.par")));
             Assert.Equal(new[] { "B1.xyz" }, Host.Nc1Files(Path.Combine(model, "out")));
+            Assert.Equal(new[] { "B1.xyz" }, Host.Nc1Files(Path.Combine(model, "options")));
         }
 
         [Fact]

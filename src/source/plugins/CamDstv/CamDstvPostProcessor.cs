@@ -2661,7 +2661,9 @@ namespace TALLENEX.CamDstv
             mDstvParameters = (ParDstv)commandOptions.ParObject;
             if (mDstvParameters == null)
             {
-                string dataSet = commandOptions.InstallationDirectory + PARDIRECTORY;
+                mModelPar = new ModelPar(ModelName);
+                mModelPar.Read();
+                string dataSet = mModelPar.DataSet;
                 LoadParData(dataSet);
             }
 
