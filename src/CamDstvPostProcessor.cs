@@ -266,9 +266,6 @@ namespace TALLENEX.CamDstv
 
         public void ProcessPiece(Piece currentPiece, string fileName, ParDstv dstvParameters)
         {
-            bool bMarkIsAColumn;
-            bMarkIsAColumn = IsMarkAColumn(dstvParameters, currentPiece);
-
             string strInternalShape = currentPiece.PieceSection.Shape;
             DstvUtility.Shape dstvShape;
 
@@ -587,8 +584,7 @@ namespace TALLENEX.CamDstv
             {
                 try
                 {
-                    DimesionalReferenceRecord record = new DimesionalReferenceRecord();
-                    record = mDstvParameters.HoleDimensionReferences[shape];
+                    DimesionalReferenceRecord record = mDstvParameters.HoleDimensionReferences[shape];
                     if (holeFace == Face.Fron || holeFace == Face.Back)
                     {
                         dimension = record.WebReference;
@@ -1045,7 +1041,6 @@ namespace TALLENEX.CamDstv
 
         private static void AdjustmentsForSquareSlot(double diameter, ParDstv dstvSettings, double roundingDiameter, double angleInRadians, out double xincrement, out double yincrement, out double slotWidth)
         {
-            const double TOLD2 = 0.01;
             xincrement = 0;
             yincrement = 0;
             if (Math.Abs(roundingDiameter) > TOLD2)
@@ -1660,7 +1655,6 @@ namespace TALLENEX.CamDstv
                 double x = currentHole.WorldX;
                 double y = currentHole.WorldY;
                 Face face = currentHole.WorldFace;
-                double angle = currentHole.WorldSlotAngle;
                 DstvHole newHole = new DstvHole
                 {
                     X = x,
@@ -1857,7 +1851,6 @@ namespace TALLENEX.CamDstv
 
             ycoordinate = ycam;
 
-            DstvHole hole = new DstvHole();
             if (currentPiece.Section.Shape == "TEE")
             {
                 if (faceCode == 'y')
@@ -2088,7 +2081,6 @@ namespace TALLENEX.CamDstv
                 else
                 {
                     // This works for general profiles, but not for ordered and other non standard profiles as the face can be unassigned even though the other points are assigned
-                    Face worldFace = currentProfile.WorldFace;
                     bReturn = GetProfileDimensionalReference(currentDstvData.Header.Shape, currentProfile.WorldFace, out reference);
                 }
             }
@@ -2149,7 +2141,7 @@ namespace TALLENEX.CamDstv
                 temp.CurveList.Insert(0, curve);
             }
 
-            bTryTransferArc = currentProfile.ContourDirection == Profile.WindingOrder.AntiClockwise ? true : false;
+            bTryTransferArc = currentProfile.ContourDirection == Profile.WindingOrder.AntiClockwise;
 
             for (int ii = 0; ii < count; ++ii)
             {
@@ -2202,7 +2194,6 @@ namespace TALLENEX.CamDstv
                     if (TestForRatHole(previousCurve, currentCurve, nextCurve, dstvSettings, reference, worldFace, contour, profileSide))
                     {
                         Arc currentArc = (Arc)currentCurve;
-                        _ = (Arc)nextCurve;
                         DstvContourPoint contourPoint0 = new DstvContourPoint
                         {
                             Face = worldFace,
@@ -2296,7 +2287,6 @@ namespace TALLENEX.CamDstv
                 }
                 else if (currentCurve.GetType() == typeof(Line))
                 {
-                    Line currentLine = (Line)currentCurve;
                     DstvContourPoint contourPoint0 = new DstvContourPoint
                     {
                         Face = worldFace,
@@ -2347,7 +2337,7 @@ namespace TALLENEX.CamDstv
             bool bTangentialNotch = false;
             Arc currentArc = (Arc)curve;
             double angle = (180.0 / Math.PI) * Geometry.AngleBetweenPoints(currentArc.Centre, currentArc.GetStartPoint, currentArc.EndPoint);
-            bool isTransferableArc = currentArc.IsAnticlockwise == contourIsAntiClockwise ? false : true;
+            bool isTransferableArc = currentArc.IsAnticlockwise != contourIsAntiClockwise;
             if ((angle > dstvSettings.MinimumAngleForNotches - NOTCH_ANGLETOLERANCE && angle < dstvSettings.MaximumAngleForNotches + NOTCH_ANGLETOLERANCE) && isTransferableArc)
             {
                 bTangentialNotch = true;
@@ -2663,8 +2653,7 @@ namespace TALLENEX.CamDstv
             {
                 mModelPar = new ModelPar(ModelName);
                 mModelPar.Read();
-                string dataSet = mModelPar.DataSet;
-                LoadParData(dataSet);
+                LoadParData(mModelPar.DataSet);
             }
 
             ContractName = commandOptions.ContractName;

@@ -192,7 +192,7 @@ namespace TALLENEX.CamDstv
 
         public List<DrillPopMark> DrillInsteadOfPopMark { get; set; }
 
-        private const double NUMBEROFCOMMENTLINES = 4;
+        private const int NUMBEROFCOMMENTLINES = 4;
         private const int TURNEDOFFUSERCOLUMNATTRIBUTE = -1;
         private const int MAXIMUMNUBEROFUSERATTRUBUTES = 50;
         private const string DEFAULTORDER = "%MODEL";
@@ -261,7 +261,7 @@ namespace TALLENEX.CamDstv
             AngleRounding = DEFAULTANGLEROUNDING;
             InformationList = new List<string>();
             ColumnHoleReference = new DimesionalReferenceRecord(DimensionReference.LEFTEDGE, DimensionReference.LEFTEDGE);
-            for (int infoLineIndex = 0; infoLineIndex < (int)NUMBEROFCOMMENTLINES; infoLineIndex++)
+            for (int infoLineIndex = 0; infoLineIndex < NUMBEROFCOMMENTLINES; infoLineIndex++)
             {
                 InformationList.Add(string.Empty);
             }
@@ -653,8 +653,7 @@ namespace TALLENEX.CamDstv
             string[] subString = parameterString.Split(space, StringSplitOptions.RemoveEmptyEntries);
             if (subString.Length == 2)
             {
-                var holeShape = DstvUtility.ConvertProfileCode(subString[0], out DstvUtility.Shape shape);
-                if (holeShape)
+                if (DstvUtility.ConvertProfileCode(subString[0], out DstvUtility.Shape shape))
                 {
                     switch (shape)
                     {
@@ -730,9 +729,7 @@ namespace TALLENEX.CamDstv
                                     {
                                         Face beforeFace = Face.NONE;
                                         Face afterFace = Face.NONE;
-                                        bool returnValue1 = GetDstvFace(beforeFaceCode, ref beforeFace);
-                                        bool returnValue2 = GetDstvFace(afterFaceCode, ref afterFace);
-                                        if (returnValue1 && returnValue2)
+                                        if (GetDstvFace(beforeFaceCode, ref beforeFace) && GetDstvFace(afterFaceCode, ref afterFace))
                                         {
                                             DrillPopMark drillPopMark = new DrillPopMark(shape, beforeFace, afterFace);
                                             DrillInsteadOfPopMark.Add(drillPopMark);
@@ -747,9 +744,7 @@ namespace TALLENEX.CamDstv
                             {
                                 Face beforeFace = Face.NONE;
                                 Face afterFace = Face.NONE;
-                                bool returnValue1 = GetDstvFace(beforeFaceCode, ref beforeFace);
-                                bool returnValue2 = GetDstvFace(afterFaceCode, ref afterFace);
-                                if (returnValue1 && returnValue2)
+                                if (GetDstvFace(beforeFaceCode, ref beforeFace) && GetDstvFace(afterFaceCode, ref afterFace))
                                 {
                                     DrillPopMark drillPopMark = new DrillPopMark(shape, beforeFace, afterFace);
                                     DrillInsteadOfPopMark.Add(drillPopMark);
