@@ -2126,30 +2126,30 @@ namespace TALLENEX.CamDstv
                 currentProfile.SetStartMinXMinY();
             }
 
-            CompositeCurve temp = currentProfile.ProfileToCompositeCurve();
-            int count = temp.CurveList.Count;
+            CompositeCurve compositeCurve = currentProfile.ProfileToCompositeCurve();
+            int count = compositeCurve.CurveList.Count;
             if (!bOuterProfile)
             {
-                temp.Reverse();
+                compositeCurve.Reverse();
             }
 
-            bool bTryTransferArc = false;
-            if (count > 1 && temp.CurveList[0].GetType() == typeof(Arc))
+            bool bContourIsAntiClockwise = false;
+            if (count > 1 && compositeCurve.CurveList[0].GetType() == typeof(Arc))
             {
-                Curve curve = temp.CurveList[count - 1];
-                temp.CurveList.Remove(curve);
-                temp.CurveList.Insert(0, curve);
+                Curve curve = compositeCurve.CurveList[count - 1];
+                compositeCurve.CurveList.Remove(curve);
+                compositeCurve.CurveList.Insert(0, curve);
             }
 
-            bTryTransferArc = currentProfile.ContourDirection == Profile.WindingOrder.AntiClockwise;
+            bContourIsAntiClockwise = currentProfile.ContourDirection == Profile.WindingOrder.AntiClockwise;
 
             for (int ii = 0; ii < count; ++ii)
             {
-                int previousIndex = temp.GetPreviousIndex(ii);
-                int nextIndex = temp.GetNextIndex(ii);
-                Curve currentCurve = temp.CurveList[ii];
-                Curve previousCurve = temp.CurveList[previousIndex];
-                Curve nextCurve = temp.CurveList[nextIndex];
+                int previousIndex = compositeCurve.GetPreviousIndex(ii);
+                int nextIndex = compositeCurve.GetNextIndex(ii);
+                Curve currentCurve = compositeCurve.CurveList[ii];
+                Curve previousCurve = compositeCurve.CurveList[previousIndex];
+                Curve nextCurve = compositeCurve.CurveList[nextIndex];
 
                 DstvContourPoint contourPoint = new DstvContourPoint
                 {
@@ -2169,7 +2169,7 @@ namespace TALLENEX.CamDstv
                 }
                 else if (bOuterProfile && previousCurve.GetType() == typeof(Line) && currentCurve.GetType() == typeof(Arc) && nextCurve.GetType() == typeof(Line))
                 {
-                    if (!TestForTangentialNotch(bTryTransferArc, previousCurve, currentCurve, nextCurve, dstvSettings, reference, worldFace, contour, profileSide))
+                    if (!TestForTangentialNotch(bContourIsAntiClockwise, previousCurve, currentCurve, nextCurve, dstvSettings, reference, worldFace, contour, profileSide))
                     {
                         Arc currentArc = (Arc)currentCurve;
                         DstvContourPoint contourPoint0 = new DstvContourPoint
@@ -2179,7 +2179,7 @@ namespace TALLENEX.CamDstv
                             X = currentCurve.GetStartPoint.X,
                             Y = currentCurve.GetStartPoint.Y,
                             Notch = DstvUtility.NotchType.PointLocation,
-                            Radius = currentArc.SignedRadius(bTryTransferArc),
+                            Radius = currentArc.SignedRadius(bContourIsAntiClockwise),
                             WeldPrepAngle1 = currentCurve.FirstBevel.X,
                             WeldPrepHeight1 = currentCurve.FirstBevel.Y,
                             WeldPrepAngle2 = currentCurve.SecondBevel.X,
@@ -2201,7 +2201,7 @@ namespace TALLENEX.CamDstv
                             X = currentCurve.GetStartPoint.X,
                             Y = currentCurve.GetStartPoint.Y,
                             Notch = DstvUtility.NotchType.PointLocation,
-                            Radius = currentArc.SignedRadius(bTryTransferArc),
+                            Radius = currentArc.SignedRadius(bContourIsAntiClockwise),
                             WeldPrepAngle1 = currentCurve.FirstBevel.X,
                             WeldPrepHeight1 = currentCurve.FirstBevel.Y,
                             WeldPrepAngle2 = currentCurve.SecondBevel.X,
@@ -2216,7 +2216,7 @@ namespace TALLENEX.CamDstv
                             X = currentArc.Centre.X,
                             Y = currentArc.Centre.Y,
                             Notch = DstvUtility.NotchType.LWeldNotch,
-                            Radius = currentArc.SignedRadius(bTryTransferArc),
+                            Radius = currentArc.SignedRadius(bContourIsAntiClockwise),
                             WeldPrepAngle1 = currentCurve.FirstBevel.X,
                             WeldPrepHeight1 = currentCurve.FirstBevel.Y,
                             WeldPrepAngle2 = currentCurve.SecondBevel.X,
@@ -2236,7 +2236,7 @@ namespace TALLENEX.CamDstv
                             X = currentCurve.GetStartPoint.X,
                             Y = currentCurve.GetStartPoint.Y,
                             Notch = DstvUtility.NotchType.PointLocation,
-                            Radius = currentArc.SignedRadius(bTryTransferArc),
+                            Radius = currentArc.SignedRadius(bContourIsAntiClockwise),
                             WeldPrepAngle1 = currentCurve.FirstBevel.X,
                             WeldPrepHeight1 = currentCurve.FirstBevel.Y,
                             WeldPrepAngle2 = currentCurve.SecondBevel.X,
@@ -2256,7 +2256,7 @@ namespace TALLENEX.CamDstv
                         X = currentCurve.GetStartPoint.X,
                         Y = currentCurve.GetStartPoint.Y,
                         Notch = DstvUtility.NotchType.PointLocation,
-                        Radius = currentArc.SignedRadius(bTryTransferArc),
+                        Radius = currentArc.SignedRadius(bContourIsAntiClockwise),
                         WeldPrepAngle1 = currentCurve.FirstBevel.X,
                         WeldPrepHeight1 = currentCurve.FirstBevel.Y,
                         WeldPrepAngle2 = currentCurve.SecondBevel.X,
@@ -2276,7 +2276,7 @@ namespace TALLENEX.CamDstv
                         X = currentCurve.GetStartPoint.X,
                         Y = currentCurve.GetStartPoint.Y,
                         Notch = DstvUtility.NotchType.PointLocation,
-                        Radius = currentArc.SignedRadius(bTryTransferArc),
+                        Radius = currentArc.SignedRadius(bContourIsAntiClockwise),
                         WeldPrepAngle1 = currentCurve.FirstBevel.X,
                         WeldPrepHeight1 = currentCurve.FirstBevel.Y,
                         WeldPrepAngle2 = currentCurve.SecondBevel.X,
