@@ -137,7 +137,7 @@ namespace TALLENEX.CamDstv
         {
             if (mDstvParameters == null)
             {
-                throw new ArgumentNullException("Parameter cannot be null", "dstvParameters");
+                throw new ArgumentNullException("dstvParameters", "Parameter cannot be null");
             }
 
             if (MarkRecordList.Count < 1)
@@ -204,6 +204,10 @@ namespace TALLENEX.CamDstv
                 catch (Exception ex)
                 {
                     Output.OutputMessage(ErrorStrings.ErrorProcessingMark + Environment.NewLine + ex.Message, true);
+                    ErrorsStruct error = new ErrorsStruct();
+                    error.Mark = currentMarkRecord.MarkName;
+                    error.ErrorCode = ErrorHandler.ErrorCode.ErrorProcessingMark;
+                    errors.Add(error);
                 }
             }
 

@@ -359,10 +359,14 @@ namespace TALLENEX.CamDstv
                         FileNameExtension = valueString;
                     }
                     Comments = parFile.ProcessOnOff("COMMENTS", DEFAULTCOMMENTS);
-                    OrderID = parFile.GetParameterValue("ORDERID");
-                    DrawingID = parFile.GetParameterValue("DRAWINGID");
-                    PhaseID = parFile.GetParameterValue("PHASEID");
-                    PieceID = parFile.GetParameterValue("PIECEID");
+                    valueString = parFile.GetParameterValue("ORDERID");
+                    OrderID = string.IsNullOrEmpty(valueString) ? DEFAULTORDER : valueString;
+                    valueString = parFile.GetParameterValue("DRAWINGID");
+                    DrawingID = string.IsNullOrEmpty(valueString) ? DEFAULTDRAWINGID : valueString;
+                    valueString = parFile.GetParameterValue("PHASEID");
+                    PhaseID = string.IsNullOrEmpty(valueString) ? DEFAULTPHASEID : valueString;
+                    valueString = parFile.GetParameterValue("PIECEID");
+                    PieceID = string.IsNullOrEmpty(valueString) ? DEFAULTPIECEID : valueString;
 
                     DSTVCatalogFile = parFile.ProcessOnOff("DSTVCAT", DEFAULTDSTVCATALOG);
                     valueString = parFile.GetParameterValue("ANGRND");
@@ -400,7 +404,8 @@ namespace TALLENEX.CamDstv
                     }
                     AKOutput = parFile.ProcessOnOff("AKOUTPUT", DEFAULTAKOUTPUT);
                     DoStamp = parFile.ProcessOnOff("STAMP", DEFAULTDOSTAMPING);
-                    StampText = parFile.GetParameterValue("STMPTEXT");
+                    valueString = parFile.GetParameterValue("STMPTEXT");
+                    StampText = string.IsNullOrEmpty(valueString) ? DEFAULTSTAMPTEXT : valueString;
                     StampXPosition = parFile.ProcessDouble("STMPOSX", DEFAULTSTAMPXPOSITION);
                     StampYPosition = parFile.ProcessDouble("STMPOSY", DEFAULTSTAMPYPOSITION);
                     StampHeight = parFile.ProcessDouble("STMPHEIGHT", DEFAULTSTAMPHEIGHT);
@@ -509,6 +514,10 @@ namespace TALLENEX.CamDstv
                             ProcessDimensionalReferenceRecord(holeReferenceString, mHoleDimensionReferences);
                         }
                     }
+                }
+                else
+                {
+                    returnValue = false;
                 }
             }
             catch (Exception ex)

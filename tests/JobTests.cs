@@ -118,7 +118,7 @@ namespace CamDstv.Tests
 
             string[] header = Host.Block(lines, "ST");
             Assert.Equal(25, header.Length);
-            Assert.Equal(new[] { "Tower", "", "", "B1", "S355", "2", "254x146x31", "I", "3000.00", "3000.00", "251.40", "146.10" }, header.Take(12));
+            Assert.Equal(new[] { "Tower", "B1", "1", "B1", "S355", "2", "254x146x31", "I", "3000.00", "3000.00", "251.40", "146.10" }, header.Take(12));
             Assert.Equal("v 100.00w 50.00 22.00 0.00", string.Join(" ", Host.Fields(Host.Block(lines, "BO").Single())));
             string[] contour = Host.Block(lines, "IK");
             Assert.Equal(5, contour.Length);

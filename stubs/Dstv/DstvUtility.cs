@@ -90,7 +90,7 @@ namespace TALLENEX.DSTV
 
     public static class ErrorHandler
     {
-        public enum ErrorCode { InvalidShape, CannotOpenCamFile }
+        public enum ErrorCode { InvalidShape, CannotOpenCamFile, ErrorProcessingMark }
 
         public static string ErrorString(ErrorCode code)
         {
@@ -100,6 +100,8 @@ namespace TALLENEX.DSTV
                     return "Section shape has no DSTV profile code";
                 case ErrorCode.CannotOpenCamFile:
                     return "Cannot open the CAM file";
+                case ErrorCode.ErrorProcessingMark:
+                    return "Error processing the mark";
                 default:
                     return code.ToString();
             }
