@@ -33,7 +33,8 @@ namespace CamDstv.Example
             BackgroundWorker worker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
             Plugin.PostProcessorWorker = worker;
             worker.ProgressChanged += (sender, e) => Console.WriteLine($"Progress {e.ProgressPercentage}%");
-            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; worker.CancelAsync(); };
+            bool cancelled = false;
+            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; cancelled = true; worker.CancelAsync(); };
 
             string model = values[0];
             string camFolder = values.Length > 2 ? values[2] : Path.Combine(model, "cam");
@@ -76,6 +77,12 @@ namespace CamDstv.Example
             if (error != null)
             {
                 Console.Error.WriteLine("Error: " + error.Message);
+                return 1;
+            }
+
+            if (cancelled)
+            {
+                Console.Error.WriteLine("Cancelled");
                 return 1;
             }
 
